@@ -1,0 +1,17 @@
+using RenbeTor.ViewModels;
+
+namespace RenbeTor.Views
+{
+   public partial class MainView : BaseView
+   {
+      #region Ctor
+
+      public MainView(MainViewModel mvm)
+      {
+         // DataContext is set before InitializeComponent, so bindings resolve on the first pass.
+         this.DataContext = mvm;
+         this.InitializeComponent();
+      }     
+      #endregion
+   }
+}
