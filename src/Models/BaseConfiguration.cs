@@ -1,7 +1,7 @@
 namespace RenbeTor.Models
 {
     /// <summary>
-    /// Connection settings checked by CheckConnectionService.SetBase. SQLite uses only
+    /// Connection settings checked by CheckConnectionService.SetBase. MS Access uses only
     /// DatabasePath; other database types use Server, Username, Password and DatabaseName.
     /// </summary>
     public class BaseConfiguration

@@ -57,7 +57,7 @@ namespace RenbeTor.Services
         {
             // Stays true on the built-in program path, where no connection is tested.
             bool result = true;
-            if (tempConf.SynchronizedProgram == ProgramsForSinchronization.TelbebexCallMi)
+            if (tempConf.SynchronizedProgram == ProgramsForSinchronization.Others)
             {
                 DataLayer = new DataLayer(config);
                 DataLayer.LoadBase();
@@ -66,7 +66,7 @@ namespace RenbeTor.Services
             {
                 DataLayer = new DBDataLayer(config);
                 Database tempDB  ;
-                if (tempConf.DatabaseType == DatabaseType.SQLite)
+                if (tempConf.DatabaseType == DatabaseType.MSAccess)
                 {
                     try
                     {

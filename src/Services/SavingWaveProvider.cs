@@ -4,7 +4,6 @@ using RenbeTor.Helpers.Common;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
 using System.IO;
-using Telbebex.Framework.Core.ExeptionHendler;
 
 namespace RenbeTor.Services
 {

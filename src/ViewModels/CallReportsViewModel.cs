@@ -314,8 +314,8 @@ namespace RenbeTor.ViewModels
         {
             get
             {
-                // Any SynchronizedProgram value other than None counts as having an outer program.
-                if (this.Config.SynchronizedProgram == SynchronizedProgram.None)
+                // Any SynchronizedProgram value other than Others (the own store) counts as having an outer program.
+                if (this.Config.SynchronizedProgram == ProgramsForSinchronization.Others)
                 {
                     this.hasOuterProgram = false;
                 }
@@ -864,7 +864,7 @@ namespace RenbeTor.ViewModels
         /// <param name="obj">The object.</param>
         public void HandleEditCommand(object obj)
         {
-            this.contactService.EditContact(selectedItem.Person.Customer);
+            this.contactService.EditContact(selectedItem.Person.Customer, !IncommingCallViewModel.Flag);
             // Clearing the field and raising the change makes the binding read Reports again,
             // which reloads the list so the edited contact's data shows.
             this.reports = null;

@@ -671,7 +671,7 @@ namespace RenbeTor.ViewModels
                 return;
             }
 
-            if (e.DeviceState == DeviceState.ReceivedCall)
+            if (e.DeviceState == DeviceState.NewCall)
             {
                 this.seekingCustomer = this.dataLayer.Customers.FirstOrDefault(x => (CheckPhone(x.Phone, e.PhoneNumber) || CheckPhone(x.SecondPhone, e.PhoneNumber) || CheckPhone(x.ThirdPhone, e.PhoneNumber)) && x.IsDelete == false);
                 this.currentPhone = e.PhoneNumber;

@@ -1,6 +1,6 @@
 using System.IO.Ports;
 using System.Windows.Input;
-using Telbebex.Framework.Core;
+using Translation = Telbebex.Framework.Core.Translation;
 using RenbeTor.Behavior;
 using RenbeTor.Helpers;
 using RenbeTor.Services;
@@ -493,7 +493,7 @@ namespace RenbeTor.ViewModels
             IConnectionService connect;
             switch (SelectedConnectionType)
             {
-                case ConnectionType.COM:
+                case ConnectionType.ThreeGModem:
                     connect = new PortConnectionService(COMUSBPort, config.HasRecord);
                     break;
                 default:
@@ -691,7 +691,7 @@ namespace RenbeTor.ViewModels
             var checkConnection = new CheckConnectionService(config);
             switch (config.Connection)
             {
-                case ConnectionType.COM:
+                case ConnectionType.ThreeGModem:
                     helper.ConnectionService = new PortConnectionService(config.COMUSBPort, config.HasRecord);
                                     break;
                 default:

@@ -21,7 +21,7 @@ namespace RenbeTor.Views
         {
             // The window is taller when a synchronized program is configured; config must be given
             // here, as the default null throws on load.
-            if (config.SynchronizedProgram == RenbeTor.Models.SynchronizedProgram.None)
+            if (config.SynchronizedProgram == RenbeTor.Helpers.ProgramsForSinchronization.Others)
             {
                 Height = 472;
             }
