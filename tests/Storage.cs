@@ -12,9 +12,14 @@ namespace RenbeTor.Tests
     /// </summary>
     static class Storage
     {
+        public static string Path
+        {
+            get { return ProductIdentifiers.StorageFilePath; }
+        }
+
         public static string Clean()
         {
-            string path = ProductIdentifiers.StorageFilePath;
+            string path = Path;
             foreach (string file in Directory.GetFiles(path))
             {
                 File.Delete(file);

@@ -452,6 +452,8 @@ namespace RenbeTor.DataLayers
 			// Archiving runs before the current calls and messages are read, so only the records
 			// left after archiving are loaded into memory.
 			archiveService.Archivate();
+			// Archivate read XmlCalls before it moved the file away: drop that copy.
+			xmlCalls = null;
 			GetAllCalls();
 			GetAllMessages();
             archiveService.GetAllCallsArchive();

@@ -557,7 +557,8 @@ namespace RenbeTor.Services
             set
             {
                 this.comusbport = value;
-                this.SetStringValue("CommandPortName", comusbport.Command.COM);
+                // No modem (a Wi-Fi phone user) is stored as no port.
+                this.SetStringValue("CommandPortName", value == null ? string.Empty : value.Command.COM);
             }
         }
 
