@@ -102,9 +102,9 @@ namespace RenbeTor.Tests
             }
         }
 
-        public static void Until(Func<bool> condition)
+        public static void Until(Func<bool> condition, int wait = Wait)
         {
-            for (int i = 0; i < Wait / 50 && !condition(); i++)
+            for (int i = 0; i < wait / 50 && !condition(); i++)
             {
                 Thread.Sleep(50);
             }

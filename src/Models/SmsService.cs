@@ -114,6 +114,10 @@ namespace RenbeTor.Models
                 }
             }
 
+            // A text that fits one part is sent whole, not cut at its last word.
+            if (t.Length <= lenght)
+                lastWordPosition = 0;
+
             splitMessageCollection.Add(lastWordPosition > 0 ? t.Substring(0, lastWordPosition).Trim() : t);
 
             if (lastWordPosition > 0)

@@ -60,7 +60,7 @@ namespace RenbeTor.Services
 
       private WaveFileWriter CreateWaveFileWriter()
       {
-         return new WaveFileWriter(this.GetFileName(this.callNumber), this.WaveFormat);
+         return new WaveFileWriter(this.FilePath, this.WaveFormat);
       }
 
       public int Read(byte[] buffer, int offset, int count)
@@ -128,8 +128,8 @@ namespace RenbeTor.Services
       {
          get
          {
-            // The name is taken once and cached; the writer calls GetFileName on its own, so its
-            // time stamp can differ from this one.
+            // The name is taken once and cached, and the writer opens this same file, so the path
+            // kept with the call names the recording.
             if (string.IsNullOrEmpty(filePath))
                filePath = this.GetFileName(this.callNumber);
 
