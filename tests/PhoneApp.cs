@@ -49,8 +49,21 @@ namespace RenbeTor.Tests
             IPAddress own = IPAddress.Parse(HostAddress == "127.0.0.1" ? "127.0.0.2" : "127.0.0.1");
             server = new TcpListener(own, port);
             server.Start();
-            client = new TcpClient(new IPEndPoint(own, 0));
-            client.Connect(HostAddress, port);
+            // The program starts its listener on a task of its own: try until it listens.
+            Until(() =>
+            {
+                client = new TcpClient(new IPEndPoint(own, 0));
+                try
+                {
+                    client.Connect(HostAddress, port);
+                    return true;
+                }
+                catch (SocketException)
+                {
+                    client.Close();
+                    return false;
+                }
+            });
             Until(() => program.IsClientConnected);
         }
 
@@ -104,13 +117,13 @@ namespace RenbeTor.Tests
 
         public static void Until(Func<bool> condition, int wait = Wait)
         {
-            for (int i = 0; i < wait / 50 && !condition(); i++)
+            for (int i = 0; !condition(); i++)
             {
+                if (i >= wait / 50)
+                {
+                    throw new TimeoutException("condition not met");
+                }
                 Thread.Sleep(50);
-            }
-            if (!condition())
-            {
-                throw new TimeoutException("condition not met");
             }
         }
 
