@@ -55,12 +55,13 @@ namespace RenbeTor
         /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
         void dispatcherTimer_Tick(object sender, EventArgs e)
         {
-            // The model is created on every tick. The view is built, and the timer stopped, only
-            // while the application is not shutting down.
+            // The model is created on every tick. The view is built and shown, and the timer
+            // stopped, only while the application is not shutting down.
             MainViewModel model = new MainViewModel();
             if (!applicationShutDown)
             {
                 MainView view = new MainView(model);
+                view.Show();
                 dispatcherTimer.Stop();
             }
         }

@@ -169,8 +169,11 @@ namespace RenbeTor.ViewModels
             }
 
             // CheckSettings runs before the handler is attached, so no device notification is
-            // handled while the settings dialog may still be open.
+            // handled while the settings dialog may still be open. A settings window that set a
+            // new connection has attached it already (ConnectionService), so it is removed first
+            // and attached once.
             this.CheckSettings();
+            this.connectionService.DeviceNotification -= new EventHandler<DeviceNotificationEventArgs>(this.DataRecieved_ModemNotification);
             this.connectionService.DeviceNotification += new EventHandler<DeviceNotificationEventArgs>(this.DataRecieved_ModemNotification);
         }
 
