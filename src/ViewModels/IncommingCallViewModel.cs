@@ -94,7 +94,7 @@ namespace RenbeTor.ViewModels
 		{
 			get
 			{
-				return this.config.SynchronizedProgram == ProgramsForSinchronization.Others;
+				return this.config.SynchronizedProgram != ProgramsForSinchronization.Others;
 			}
 		}
 
