@@ -314,7 +314,8 @@ namespace RenbeTor.ViewModels
         {
             get
             {
-                // Any SynchronizedProgram value other than Others (the own store) counts as having an outer program.
+                // Any SynchronizedProgram value other than Others (the own store) counts as having
+                // an outer program.
                 if (this.Config.SynchronizedProgram == ProgramsForSinchronization.Others)
                 {
                     this.hasOuterProgram = false;
