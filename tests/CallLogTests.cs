@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -12,7 +13,7 @@ namespace RenbeTor.Tests
 {
     public class CallLogTests
     {
-        static DeviceNotificationEventArgs Ended(string number, ThreeGCallState state, PrimaryState direction, int seconds)
+        static DeviceNotificationEventArgs Ended(string number, ThreeGCallState state, PrimaryState direction, double seconds)
         {
             return new DeviceNotificationEventArgs
             {
@@ -22,7 +23,7 @@ namespace RenbeTor.Tests
         }
 
         // As MainViewModel saves a call on EndCall: the caller, or a placeholder with ID 1.
-        static void SaveCall(DataLayer store, string number, ThreeGCallState state, PrimaryState direction, int seconds, bool known)
+        static void SaveCall(DataLayer store, string number, ThreeGCallState state, PrimaryState direction, double seconds, bool known)
         {
             CustomerModel caller = known ? store.Customers.First(c => !c.IsDelete) : new CustomerModel { Phone = number, ID = 1 };
             if (!known)
@@ -48,7 +49,7 @@ namespace RenbeTor.Tests
             store.Customers.Add(new CustomerModel { Name = "Ivan", Phone = "029876543", ThirdPhone = "+359888123456", IsChange = true });
             store.SaveChanges();
 
-            SaveCall(store, "0888123456", ThreeGCallState.AcceptGsm, PrimaryState.Incomming, 42, true);
+            SaveCall(store, "0888123456", ThreeGCallState.AcceptGsm, PrimaryState.Incomming, 42.5, true);
             SaveCall(store, "0700111222", ThreeGCallState.MissedGsm, PrimaryState.Incomming, 0, false);
             SaveCall(store, "0877555666", ThreeGCallState.RejectGsm, PrimaryState.Outgoing, 0, false);
             var sms = new DeviceNotificationEventArgs { DeviceState = DeviceState.NewOutgoingMessage, PhoneNumber = "0700111222", Text = "Hello", TimeOfCall = DateTime.Now, PrimaryState = PrimaryState.Outgoing };
@@ -62,7 +63,13 @@ namespace RenbeTor.Tests
             later.Customers.Add(new CustomerModel { Name = "Maria", SecondPhone = "+359 877555666", IsChange = true });
             later.SaveChanges();
 
+            // The next start runs under a culture with a decimal comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = (CultureInfo)culture.Clone();
+            CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator = " ";
             var reread = NewStore();
+            CultureInfo.CurrentCulture = culture;
             Assert.Equal(3, reread.Calls.Count);
             var answered = reread.Calls.Single(c => c.Phone == "0888123456");
             Assert.Equal(ThreeGCallState.AcceptGsm, answered.CallState);

@@ -45,6 +45,7 @@ namespace RenbeTor.Tests
             var db = new Database("127.0.0.1", "sa", "pass", "Warehouse", DatabaseType.MSSqlServer);
             Assert.Equal("SELECT LOWER(Name) FROM Partners", db.GetSQLString("SELECT LOWER(Name) FROM Partners"));
             Assert.Equal("SELECT * FROM Goods WHERE ABS(Qtty-@Parameter1)<0.0000001", db.GetSQLString("SELECT * FROM Goods WHERE Qtty = @Parameter1"));
+            Assert.Equal("SELECT * FROM Goods WHERE ABS(Price-@Parameter12)<0.0000001", db.GetSQLString("SELECT * FROM Goods WHERE Price = @Parameter12"));
             Assert.Equal("UPDATE Operations SET Date = '2024-03-15'", db.GetSQLString("UPDATE Operations SET Date = '15.03.2024'"));
         }
 

@@ -24,7 +24,7 @@ namespace RenbeTor.Tests
             saved.DatabaseType = DatabaseType.MSSqlServer;
             saved.SynchronizedProgram = ProgramsForSinchronization.WarehousePro;
             saved.Username = "sa";
-            saved.Password = "S3cret!pass";
+            saved.Password = "S3cret! pass";
             saved.SelectedLocaIP = "127.0.0.1";
             saved.SelectedPort = 32200;
             saved.HasRecord = true;
@@ -38,12 +38,12 @@ namespace RenbeTor.Tests
             Assert.Equal(DatabaseType.MSSqlServer, read.DatabaseType);
             Assert.Equal(ProgramsForSinchronization.WarehousePro, read.SynchronizedProgram);
             Assert.Equal("sa", read.Username);
-            Assert.Equal("S3cret!pass", read.Password);
+            Assert.Equal("S3cret! pass", read.Password);
             Assert.Equal("127.0.0.1", read.SelectedLocaIP);
             Assert.Equal(32200, read.SelectedPort);
             Assert.True(read.HasRecord);
             string file = File.ReadAllText(Path.Combine(Storage.Path, "CallMi.config"));
-            Assert.DoesNotContain("S3cret!pass", file);
+            Assert.DoesNotContain("S3cret! pass", file);
             Assert.Contains("key=\"CommandPortName\" value=\"\"", file);
         }
 

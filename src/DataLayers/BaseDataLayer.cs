@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.IO;
 using System.Xml.Linq;
@@ -141,7 +142,7 @@ namespace RenbeTor.DataLayers
 				ID = int.Parse(call.Element("CallID").Value),
 				IncommingCallTime = DateTime.Parse(call.Element("CallTime").Value),
 				AnswerCallTime = call.Element("AnswerCallTime").Value != string.Empty ? DateTime.Parse(call.Element("AnswerCallTime").Value) : default(DateTime),
-				Duration = new TimeSpan(0, 0, (int)double.Parse(call.Element("Duration").Value)),
+				Duration = new TimeSpan(0, 0, (int)double.Parse(call.Element("Duration").Value, CultureInfo.InvariantCulture)),
 				PrimaryCallState = (PrimaryState)Enum.Parse(typeof(PrimaryState), call.Element("PrimaryState").Value, true),
 				CallState = (ThreeGCallState)Enum.Parse(typeof(ThreeGCallState), call.Element("State").Value, true),
 				Phone = phone,
@@ -399,7 +400,7 @@ namespace RenbeTor.DataLayers
 				Calls.Add(call);
                 // Saving inside the loop gives each generated call its own ID and write before the
                 // next one is generated.
-                SaveChanges();
+                SaveChanges(id);
 			}
 		}
 		private	T RandomEnumValue<T>()

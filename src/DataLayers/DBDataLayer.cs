@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using Telbebex.Framework.Core.Translation;
@@ -193,7 +194,7 @@ namespace RenbeTor.DataLayers
         {
             // A fixed, culture-independent 24-hour format so the literal is read the same way on
             // every machine.
-            return date.ToString("yyyy-MM-dd HH:mm:ss");
+            return date.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         }
     }
 }

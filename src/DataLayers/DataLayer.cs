@@ -86,8 +86,8 @@ namespace RenbeTor.DataLayers
         public void SynchronizeCustomers(string filename, char separator)
         {
             bool isChange = false;
-            // Taken before the loop, so after the first added contact the list is still treated as
-            // empty and later rows are not matched against earlier ones.
+            // Taken before the loop and cleared by the first added contact, so later rows are
+            // matched against earlier ones.
             bool isContactListEmpty = Customers.Count <= 0;
             List<CustomerModel> Contacts = Load<CustomerModel>(filename, separator);
             foreach (var c in Contacts)
@@ -126,6 +126,7 @@ namespace RenbeTor.DataLayers
                     c.IsChange = true;
                     c.ID = 0;
                     Customers.Add(c);
+                    isContactListEmpty = false;
                 }
             }
 

@@ -102,8 +102,7 @@ namespace RenbeTor.Services
                 }
                 try
                 {
-                    // Load failures are logged, not returned, so true can come back with no base
-                    // loaded.
+                    // A load failure is logged and returned as false.
                     if (result)
                     {
                         (DataLayer as DBDataLayer).DB = tempDB;
@@ -114,6 +113,7 @@ namespace RenbeTor.Services
                 catch (Exception)
                 {
                     ErrorLogService.ErrorLog("Can't load base", this.GetType() + ".LoadBase");
+                    result = false;
                 }
             }
             return result;

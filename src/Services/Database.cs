@@ -821,14 +821,14 @@ namespace RenbeTor.Services
             if (!m_UseTransactions)
                 return;
 
-            // The flag is set before Open and BeginTransaction. If either of them throws, the flag
-            // stays set and later commands refuse to reopen the connection.
-            setTransaction = true;
+            // The flag is set once the transaction has begun, so a failing Open or BeginTransaction
+            // leaves the instance out of transaction mode.
             if (connection.State != ConnectionState.Open)
             {
                 connection.Open();
             }
             this.transaction = connection.BeginTransaction();
+            setTransaction = true;
         }
 
         /// <summary>
@@ -1467,9 +1467,7 @@ namespace RenbeTor.Services
                 if (tableNames != null && tableNames.Length > 0)
                 {
                     // Table names are mapped in result-set order: the first result "Table" goes to
-                    // tableNames[0], "Table1" to [1] and "Table2" to [2]. The suffix grows by
-                    // appending, so after Table1 the next name is built as "Table1"+"2", which
-                    // gives "Table12".
+                    // tableNames[0], "Table1" to [1] and "Table2" to [2].
                     string tableName = "Table";
                     int index = 0;
                     index = 0;
@@ -1482,7 +1480,7 @@ namespace RenbeTor.Services
                             throw new ArgumentException("tableNames parameter is Null or empty.", "tableNames");
                         }
                         dataAdapter.TableMappings.Add(tableName, tableNames[index]);
-                        tableName += (index + 1).ToString();
+                        tableName = "Table" + (index + 1).ToString();
                     }
                 }
                 dataAdapter.Fill(dataSet);
@@ -1640,7 +1638,7 @@ namespace RenbeTor.Services
 				{@"CHARINDEX(%2,%1)",
 				@"CHARINDEX\(([\w\'\s\.\+\-\*\/]+)\,([\w\'\s\.\+\-\*\/]+)\)"},
 				{@"LTRIM(RTRIM(%1))",
-				@"LTRIM\(RTRIM\(()[\w\'\s\.\+\-\*\/]+\)\)"},
+				@"LTRIM\(RTRIM\(([\w\'\s\.\+\-\*\/]+)\)\)"},
 				{@"LOWER(%1)",
 				@"LOWER\(([\w\'\s\.\+\-\*\/]+)\)"},
 				{@"UPPER(%1)",
@@ -1863,7 +1861,7 @@ namespace RenbeTor.Services
 				},
 				{
 					"INSTR(%1,%2)",
-                    "INSTR($1,$2)"
+                    "INSTR($2,$1)"
 				},
 				{
 					"TRIM(%1)",
@@ -2148,12 +2146,11 @@ namespace RenbeTor.Services
                 case DatabaseType.MSSqlServer:
                     // This is the SQL Server form of the same tolerance rewrite. It targets
                     // @ParameterN names because PrepareParameterStrings has already replaced each
-                    // ? by the time this runs. The pattern \d matches one digit, so for a name
-                    // such as @Parameter12 only @Parameter1 is taken and the trailing 2 is left
-                    // after the closing parenthesis.
-                    sqlOleDBValue = Regex.Replace(sqlOleDBValue, @"([\s\,]+)Price\s+\=\s+(\@Parameter\d)", "$1ABS(Price-$2)<0.0000001");
-                    sqlOleDBValue = Regex.Replace(sqlOleDBValue, @"([\s\,]+)PriceIn\s+\=\s+(\@Parameter\d)", "$1ABS(PriceIn-$2)<0.0000001");
-                    sqlOleDBValue = Regex.Replace(sqlOleDBValue, @"([\s\,]+)Qtty\s+\=\s+(\@Parameter\d)", "$1ABS(Qtty-$2)<0.0000001");
+                    // ? by the time this runs. The pattern \d+ takes every digit, so @Parameter12
+                    // stays whole.
+                    sqlOleDBValue = Regex.Replace(sqlOleDBValue, @"([\s\,]+)Price\s+\=\s+(\@Parameter\d+)", "$1ABS(Price-$2)<0.0000001");
+                    sqlOleDBValue = Regex.Replace(sqlOleDBValue, @"([\s\,]+)PriceIn\s+\=\s+(\@Parameter\d+)", "$1ABS(PriceIn-$2)<0.0000001");
+                    sqlOleDBValue = Regex.Replace(sqlOleDBValue, @"([\s\,]+)Qtty\s+\=\s+(\@Parameter\d+)", "$1ABS(Qtty-$2)<0.0000001");
                     break;
             }
 

@@ -641,18 +641,7 @@ namespace RenbeTor.Services
                     byte[] fromEncrypted = Convert.FromBase64String(cipherText);
                     string roundtrip = DecryptStringFromBytes(fromEncrypted, key, iV);
 
-                    StringBuilder sb = new StringBuilder();
-                    for (int i = 0; i < roundtrip.Length; i++)
-                    {
-                        if (roundtrip[i] <= ' ')
-                        {
-                            return sb.ToString();
-                        }
-
-                        sb.Append(roundtrip[i]);
-                    }
-
-                    return sb.ToString();
+                    return roundtrip;
                 }
 
                 return null;
@@ -729,7 +718,6 @@ namespace RenbeTor.Services
             // with the specified key and IV.
             using (Rijndael rijAlg = Rijndael.Create())
             {
-                rijAlg.Padding = PaddingMode.None;
                 rijAlg.Key = key;
                 rijAlg.IV = iV;
 
