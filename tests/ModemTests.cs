@@ -19,7 +19,8 @@ namespace RenbeTor.Tests
         [Fact]
         public void ALockedSimIsOpenedWithItsPin()
         {
-            using (var modem = new ModemStandIn(pin: "4321"))
+            // The modem answers a PIN a little after the first read.
+            using (var modem = new ModemStandIn(pin: "4321") { PinCheckTime = 240 })
             using (var port = new Serial3GPort(modem.PortName, 9600))
             {
                 Assert.True(port.InitializeDevice());
@@ -59,6 +60,7 @@ namespace RenbeTor.Tests
                 Assert.Equal(SimState.Ready, port.GetPinStatus());
                 Assert.False(port.CardLock);
                 Assert.True(port.Voice);
+                Assert.Equal(DeviceModel.E3531, port.Model);
                 port.ExecuteInitializeCommand("AT+CLIP=1");
                 var refused = Assert.Throws<WrongCommandException>(() => port.ExecuteInitializeCommand("AT+CUSD=1"));
                 Assert.Equal(modem.PortName, refused.Source);

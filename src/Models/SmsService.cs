@@ -37,6 +37,7 @@ namespace RenbeTor.Models
 
         public void Add(string number, string message)
         {
+            bool startService;
             lock (key)
             {
                 string smsFooter = "\r\n" + Translator.GetString("strServiceMessage");
@@ -48,23 +49,37 @@ namespace RenbeTor.Models
                 {
                     queue.Enqueue(new MessageHelper() { Message = item + smsFooter, Number = number });
                 }
+
+                // The flag is set here, before the worker is queued, and cleared by the worker
+                // under the same lock once the queue is empty.
+                startService = !serviceIsWorking;
+                serviceIsWorking = true;
             }
 
-            if (!serviceIsWorking)
+            if (startService)
             {
                 WaitCallback callback = new WaitCallback((obj) =>
                 {
                     MessageHelper helper;
-                    while (CountWaitingMessages > 0)
+                    while (true)
                     {
                         lock (key)
                         {
+                            if (queue.Count == 0)
+                            {
+                                serviceIsWorking = false;
+                                return;
+                            }
+
                             helper = queue.Peek();
                         }
 
                         if (SendSMS(helper.Number, helper.Message))
                         {
-                            queue.Dequeue();
+                            lock (key)
+                            {
+                                queue.Dequeue();
+                            }
                             Thread.Sleep(2000);
                         }
                         else
@@ -80,10 +95,7 @@ namespace RenbeTor.Models
                     serviceIsWorking = false;
                 });
 
-                if (ThreadPool.QueueUserWorkItem(callback))
-                {
-                    serviceIsWorking = true;
-                }
+                ThreadPool.QueueUserWorkItem(callback);
             }
         }
 

@@ -361,6 +361,8 @@ namespace RenbeTor.Services
                 if (item.Contains("ORIG"))
                 {
                     primaryCallState = PrimaryState.Outgoing;
+                    // Each dialled call starts as missed until CONN or CEND says otherwise.
+                    callState = ThreeGCallState.MissedGsm;
                     currentPhoneNumber = OutCommingCall;
                     incommingCallTime = DateTime.Now;
 
@@ -437,8 +439,9 @@ namespace RenbeTor.Services
                         if (voicePort.IsOpen)
                         {
                             voicePort.DataReceived -= VoiceDataReceived;
-                            savingWaveProvider.Dispose();
                         }
+                        savingWaveProvider.Dispose();
+                        savingWaveProvider = null;
                         IncommingCallViewModel.Flag = false;
                         isCallFromDongle = false;
                     }
@@ -554,6 +557,8 @@ namespace RenbeTor.Services
                             if (savingWaveProvider != null)
                             {
                                 savingWaveProvider.Dispose();
+                                // A later call that is never answered keeps no recording path.
+                                savingWaveProvider = null;
                             }
 
                             // Reset so that the next incoming call starts as missed until it is
@@ -614,8 +619,8 @@ namespace RenbeTor.Services
             byte[] commandResponse = e.Buffer;
             try
             {
-                savingWaveProvider.Write(commandResponse, 0, commandResponse.Length, SavingWaveProvider.Mode.In);
-                voicePort.Write(commandResponse, 0, commandResponse.Length);
+                savingWaveProvider.Write(commandResponse, 0, e.BytesRecorded, SavingWaveProvider.Mode.In);
+                voicePort.Write(commandResponse, 0, e.BytesRecorded);
             }
             catch (Exception)
             {

@@ -111,6 +111,7 @@ namespace RenbeTor.Services
                         catch (Exception)
                         {
                             isOpen = false;
+                            return;
                         }
                         AcceptConnections(server, cts.Token);
                     }, cts.Token);
@@ -346,6 +347,11 @@ namespace RenbeTor.Services
                                 break;
                         }
                     }
+                }
+                else
+                {
+                    // The phone closed the connection.
+                    break;
                 }
             }
         }

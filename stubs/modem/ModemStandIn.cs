@@ -55,6 +55,11 @@ namespace RenbeTor.Tests
 
         public bool CardLocked { get; set; }
 
+        /// <summary>
+        /// How long the modem takes to check a PIN, in milliseconds.
+        /// </summary>
+        public int PinCheckTime { get; set; }
+
         public string Imsi { get { return "284011234567890"; } }
 
         public List<string> Pdus { get; private set; }
@@ -140,9 +145,13 @@ namespace RenbeTor.Tests
                 case "AT^CVOICE=?":
                     Reply("^CVOICE:(0)", "OK");
                     return;
+                case "AT+CGMM":
+                    Reply("E3531", "OK");
+                    return;
             }
             if (command.StartsWith("AT^CPIN=\"", StringComparison.OrdinalIgnoreCase) && SimInserted && tries > 0 && !pinEntered)
             {
+                Thread.Sleep(PinCheckTime);
                 if (command.Substring(9).TrimEnd('"') == Pin)
                 {
                     pinEntered = true;

@@ -354,12 +354,12 @@ namespace RenbeTor.Helpers.Common
          string[] responses;
 
          // Allows up to 10 reads here, not 5, with a 10 ms pause between them, because PIN checks
-         // answer more slowly.
-         while (!string.IsNullOrEmpty(response = this.ReadExisting()) && count < 10)
+         // answer more slowly; an empty read waits for the next one.
+         while (count < 10)
          {
+            response = this.ReadExisting();
             responses = response.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-            if (responses.Length > 0)
-               count++;
+            count++;
 
             for (int i = 0; i < responses.Length; i++)
             {
@@ -480,8 +480,9 @@ namespace RenbeTor.Helpers.Common
          string response = string.Empty;
          for (int i = 0; i < 5; i++)
          {
-            // Returns the first non-empty AT+CGMM reply within 5 attempts.
-            if (!string.IsNullOrEmpty(response = GetCommand("AT+CGMM")))
+            // Returns the first non-empty AT+CGMM reply within 5 attempts; the modem answers with
+            // the bare model name.
+            if (!string.IsNullOrEmpty(response = GetCommand("AT+CGMM", true)))
                break;
          }
 
@@ -497,7 +498,7 @@ namespace RenbeTor.Helpers.Common
       /// </summary>
       /// <param name="command"></param>
       /// <returns></returns>
-      private string GetCommand(string command)
+      private string GetCommand(string command, bool bareReply = false)
       {
          this.Write(command + (char)13);
          Thread.Sleep(200);
@@ -520,6 +521,11 @@ namespace RenbeTor.Helpers.Common
                {
                   // Returns the text after "CMD:", keeping any leading space.
                   return item.Replace((command + ":"), "");
+               }
+               // A bare reply is the line itself, without the closing OK.
+               else if (bareReply && item.Trim() != "OK")
+               {
+                  return item.Trim();
                }
             }
          }
