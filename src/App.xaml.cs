@@ -109,10 +109,9 @@ namespace RenbeTor
                 }
                 catch ( System.Collections.Generic.KeyNotFoundException ex )
                 {
-                    // A missing translation key skips the Shutdown call above, and no splash or
-                    // main view is started.
+                    // A missing translation key skips the message; the second copy still shuts down.
                     ErrorLogService.ErrorLog("Culture is not set", ex.StackTrace);
-                    
+                    Application.Current.Shutdown();
                 }
             }
             else

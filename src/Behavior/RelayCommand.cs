@@ -21,7 +21,11 @@ namespace RenbeTor.Behavior
 
         #region Commands
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
 
         #endregion
 

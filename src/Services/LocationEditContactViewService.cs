@@ -45,7 +45,7 @@ namespace RenbeTor.Services
         /// </summary>
         public static void SetWindowLocation(Window window)
         {
-            // These views are created only to read their Title and design size.
+            // These views are created only to read their Title and design size, and closed again.
             ContactListView contactListView = new ContactListView(null);
             CallReportsView callReportsView = new CallReportsView();
             IncommingCallView incommingCallView = new IncommingCallView(null);
@@ -72,6 +72,10 @@ namespace RenbeTor.Services
                 // width as the edge offset.
                 SetLoc(window, 0, incommingCallView.Height, incommingCallView.Width);
             }
+
+            contactListView.Close();
+            callReportsView.Close();
+            incommingCallView.Close();
         }
 
         ///<summary>

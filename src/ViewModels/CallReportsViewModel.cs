@@ -933,10 +933,9 @@ namespace RenbeTor.ViewModels
         private void FilterByAll(object sender, FilterEventArgs e)
         {
             var item = e.Item as CallViewModel;
-            // This lowercases the stored text through the property setter, which makes the matches
-            // below case-insensitive. After the first pass the setter sees the same value and
-            // returns, so it does not apply the filter again.
-            this.FilterText = FilterText.ToLower();
+            // A lowercased copy of the text makes the matches below case-insensitive; the text the
+            // user typed stays as it is.
+            string lowerFilterText = FilterText.ToLower();
             if (item == null)
             {
                 e.Accepted = false;
@@ -944,17 +943,17 @@ namespace RenbeTor.ViewModels
             }
 
             // no text everything passes
-            if (string.IsNullOrEmpty(FilterText))
+            if (string.IsNullOrEmpty(lowerFilterText))
             {
                 return;
             }
 
             // everything else
-            if (!item.Person.Name.ToLower().Contains(FilterText)
-                && !item.Person.Phone.ToLower().Contains(FilterText)
-                && !item.IncommingCallTime.ToString().ToLower().Contains(FilterText)
-                && !item.AnswerCallTime.ToString().ToLower().Contains(FilterText)
-                && !item.Duration.ToString().Contains(FilterText))
+            if (!item.Person.Name.ToLower().Contains(lowerFilterText)
+                && !item.Person.Phone.ToLower().Contains(lowerFilterText)
+                && !item.IncommingCallTime.ToString().ToLower().Contains(lowerFilterText)
+                && !item.AnswerCallTime.ToString().ToLower().Contains(lowerFilterText)
+                && !item.Duration.ToString().Contains(lowerFilterText))
             {
                 e.Accepted = false;
             }

@@ -30,9 +30,9 @@ namespace RenbeTor.ViewModels
 			get { return answerCallTime; }
 			set 
 			{
-				// A value whose text contains the time-of-day string of default(DateTime) is
-				// treated as "not answered" and stored as null; a null input likewise stays null.
-				if(value.ToString().Contains(new DateTime().ToLongTimeString()))
+				// default(DateTime) is treated as "not answered" and stored as null; a null input
+				// likewise stays null.
+				if(value == new DateTime())
 				{
 					answerCallTime = null;
 				}

@@ -558,6 +558,8 @@ namespace RenbeTor.ViewModels
             contactService.EditContact(null, true);
             this.customers = null;
             this.OnPropertyChanged("Customers");
+            // The new list's view takes the filter that is still typed in.
+            this.TextBoxFilter = this.textBoxFilter;
         }
 
         private void HandleOkCommand(object obj)
@@ -607,6 +609,7 @@ namespace RenbeTor.ViewModels
                 this.contactService.DeleteContact(this.SelectedItem);
                 this.customers = null;
                 this.OnPropertyChanged("Customers");
+                this.TextBoxFilter = this.textBoxFilter;
             }
         }
 

@@ -116,7 +116,7 @@ namespace RenbeTor.ViewModels
 			{
 				this.selectedItemCombo = value;
 				this.integrationService.SelectedItem = value;
-				OnPropertyChanged("SelectedItem");
+				OnPropertyChanged("SelectedItemCombo");
 			}
 		}
 

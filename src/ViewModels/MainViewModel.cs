@@ -754,16 +754,19 @@ namespace RenbeTor.ViewModels
                     }
                 }));
 
-                // The incoming view model is only dereferenced here without a null check, so an
-                // EndCall with no earlier ring throws when the state is Reject or Missed.
-                if (newCall.CallState == ThreeGCallState.Reject)
+                // With no earlier ring there is no incoming view model to mark; a missed call
+                // still blinks.
+                if (this.incommingCallViewModel != null && newCall.CallState == ThreeGCallState.Reject)
                 {
                     this.incommingCallViewModel.IsCallRejected = true;
                 }
 
                 if (newCall.CallState == ThreeGCallState.Missed)
                 {
-                    this.incommingCallViewModel.IsCallMissed = true;
+                    if (this.incommingCallViewModel != null)
+                    {
+                        this.incommingCallViewModel.IsCallMissed = true;
+                    }
                     this.BlinkingService.StartBlinking();                  
                 }
             }
@@ -777,8 +780,8 @@ namespace RenbeTor.ViewModels
             }
 
             // This is a separate if rather than else-if, so these dongle states are checked after
-            // the branches above. They also assume an incoming call view model already exists.
-            if (e.DeviceState == DeviceState.AnswerCallFromDongle)
+            // the branches above. The call view model is marked only when one exists.
+            if (e.DeviceState == DeviceState.AnswerCallFromDongle && this.incommingCallViewModel != null)
             {
                 this.incommingCallViewModel.IsCallPickedUp = true;
                 this.incommingCallViewModel.StartTimer();
@@ -817,12 +820,12 @@ namespace RenbeTor.ViewModels
                     }
                 }));
 
-                if (newCall.CallState == ThreeGCallState.RejectGsm)
+                if (this.incommingCallViewModel != null && newCall.CallState == ThreeGCallState.RejectGsm)
                 {
                     this.incommingCallViewModel.IsCallRejected = true;
                 }
 
-                if (newCall.CallState == ThreeGCallState.MissedGsm)
+                if (this.incommingCallViewModel != null && newCall.CallState == ThreeGCallState.MissedGsm)
                 {
                     this.incommingCallViewModel.IsCallMissed = true;
                 }

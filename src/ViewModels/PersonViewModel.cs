@@ -249,7 +249,7 @@ namespace RenbeTor.ViewModels
       public void Refresh()
       {
         // Goes through the setters, so after a refresh IsChange is true.
-        name = Names(customer.Name);
+        Name = Names(customer.Name);
         Address = customer.Address;
         Email = customer.Email;
         City = customer.City;

@@ -276,6 +276,7 @@ namespace RenbeTor.ViewModels
                 if (DialedNumber != null)
                 {
                     PortConnection.SendSMS(DialedNumber, Message);
+                    OnNewMessage(DialedNumber, Message);
                     // Clearing the text after sending keeps the same message from going out again
                     // on the next press.
                     Message = string.Empty;

@@ -539,6 +539,9 @@ namespace RenbeTor.ViewModels
                 config.Username = Username;
                 config.Password = Password;
                 config.SelectedLocaIP = SelectedLocaIP;
+                int port;
+                int.TryParse(WiFiConnectionPort, out port);
+                config.SelectedPort = port;
             }
             else if (isCorrect == null)
             {
@@ -579,6 +582,9 @@ namespace RenbeTor.ViewModels
                     config.Username = Username;
                     config.Password = Password;
                     config.SelectedLocaIP = SelectedLocaIP;
+                    int port;
+                    int.TryParse(WiFiConnectionPort, out port);
+                    config.SelectedPort = port;
                 }
             }
         }
