@@ -7,7 +7,6 @@ namespace RenbeTor.Services
     using System.IO;
     using System.Linq;
     using System.Security.Cryptography;
-    using System.Text;
 
     using RenbeTor.Helpers;
     using RenbeTor.Helpers.Common;
