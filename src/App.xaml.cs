@@ -119,7 +119,7 @@ namespace RenbeTor
                 // Explicit shutdown keeps the application alive when the splash closes before the
                 // main window has opened.
                 Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
-                //крaсивый Splash на старте приложения
+                //красивый Splash на старте приложения
                 Splasher.Splash = new Views.SplashScreenView();
                 Splasher.ShowSplash();
                 StartMainView();

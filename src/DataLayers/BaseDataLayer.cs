@@ -299,22 +299,22 @@ namespace RenbeTor.DataLayers
 			}
 		}
 
-		private	void AddCall(CallModel callЕlement, XElement xmlCalls, string number)
+		private	void AddCall(CallModel call, XElement xmlCalls, string number)
 		{
 			try
 			{
 				xmlCalls.Add(
 				new XElement("Call",
-						new XElement("CallID", callЕlement.ID),
-						new XElement("CallTime", callЕlement.IncommingCallTime),
-						new XElement("AnswerCallTime", callЕlement.AnswerCallTime),
-						new XElement("Duration", callЕlement.Duration.TotalSeconds),
-						new XElement("State", callЕlement.CallState),
-						new XElement("PrimaryState", callЕlement.PrimaryCallState),
-						new XElement("CustomerBaseProgram", callЕlement.Program),
+						new XElement("CallID", call.ID),
+						new XElement("CallTime", call.IncommingCallTime),
+						new XElement("AnswerCallTime", call.AnswerCallTime),
+						new XElement("Duration", call.Duration.TotalSeconds),
+						new XElement("State", call.CallState),
+						new XElement("PrimaryState", call.PrimaryCallState),
+						new XElement("CustomerBaseProgram", call.Program),
 						new XElement("Number", number),
-						new XElement("FileRecordPath", callЕlement.FileRecordPath),
-					 	new XElement("CustomerID", callЕlement.Person.ID)
+						new XElement("FileRecordPath", call.FileRecordPath),
+					 	new XElement("CustomerID", call.Person.ID)
 				));
 			}
 			catch (NullReferenceException)
@@ -323,19 +323,19 @@ namespace RenbeTor.DataLayers
 			}
 		}
 
-		private	void AddMessage(MessageModel messageЕlement, XElement xmlMessages, string number)
+		private	void AddMessage(MessageModel message, XElement xmlMessages, string number)
 		{
 			try
 			{
 				xmlMessages.Add(
 				new XElement("Message",
-                                  	new XElement("MessageID", messageЕlement.ID),
-					new XElement("PrimaryMessageState", messageЕlement.PrimaryMessageState),
+                                  	new XElement("MessageID", message.ID),
+					new XElement("PrimaryMessageState", message.PrimaryMessageState),
                                   	new XElement("Number", number),
-                                  	new XElement("Text", messageЕlement.Text),
-                                  	new XElement("MessageTime", messageЕlement.IncommingMessageTime),
-				  	new XElement("CustomerBaseProgram", messageЕlement.Program),
-                                  	new XElement("CustomerID", messageЕlement.Person.ID)
+                                  	new XElement("Text", message.Text),
+                                  	new XElement("MessageTime", message.IncommingMessageTime),
+				  	new XElement("CustomerBaseProgram", message.Program),
+                                  	new XElement("CustomerID", message.Person.ID)
 				));
 			}
 			catch (NullReferenceException)

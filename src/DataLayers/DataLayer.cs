@@ -281,23 +281,23 @@ namespace RenbeTor.DataLayers
         {
             IEnumerable<XElement> elements = XmlCustomers.Elements("Customer");
 
-            foreach (var customerElement in Customers.Where(c => c.IsChange == true))
+            foreach (var customer in Customers.Where(c => c.IsChange == true))
             {
-                customerElement.IsChange = false;
+                customer.IsChange = false;
                 // IDs 0 and 1 both count as not yet stored; GetNextCustomerID never returns below
                 // 2, so 1 is never a saved ID.
-                if (customerElement.ID <= 1)
+                if (customer.ID <= 1)
                 {
-                    customerElement.ID = GetNextCustomerID();
-                    AddCustomer(customerElement);
+                    customer.ID = GetNextCustomerID();
+                    AddCustomer(customer);
                 }
                 else
                 {
                     // First throws InvalidOperationException if the file holds no element with
                     // this ID.
-                    var element = elements.Where(e => Convert.ToInt32(e.Element("CustomerID").Value) == customerElement.ID)
+                    var element = elements.Where(e => Convert.ToInt32(e.Element("CustomerID").Value) == customer.ID)
                               .First();
-                    EditCustomer(customerElement, element);
+                    EditCustomer(customer, element);
                 }
 
                 // The file is written once per changed customer, so a large import writes it many
@@ -381,39 +381,39 @@ namespace RenbeTor.DataLayers
         /// <summary>
         /// Add a customer to database.
         /// </summary>
-        /// <param name="customerЕlement">The customer ЕLЕМЕNT.</param>
-        private void AddCustomer(CustomerModel customerЕlement)
+        /// <param name="customer">The customer.</param>
+        private void AddCustomer(CustomerModel customer)
         {
             xmlCustomers.Add(
                new XElement("Customer",
-                 new XElement("City", customerЕlement.City),
-                 new XElement("Address", customerЕlement.Address),
-                 new XElement("Phone", customerЕlement.Phone),
-                 new XElement("SecondPhone", customerЕlement.SecondPhone),
-                 new XElement("ThirdPhone", customerЕlement.ThirdPhone),
-                 new XElement("Email", customerЕlement.Email),
-                 new XElement("IsDelete", customerЕlement.IsDelete),
-                 new XElement("CustomerID", customerЕlement.ID),
-                 new XElement("Name", customerЕlement.Name),
-                 new XElement("Note", customerЕlement.Note)));
+                 new XElement("City", customer.City),
+                 new XElement("Address", customer.Address),
+                 new XElement("Phone", customer.Phone),
+                 new XElement("SecondPhone", customer.SecondPhone),
+                 new XElement("ThirdPhone", customer.ThirdPhone),
+                 new XElement("Email", customer.Email),
+                 new XElement("IsDelete", customer.IsDelete),
+                 new XElement("CustomerID", customer.ID),
+                 new XElement("Name", customer.Name),
+                 new XElement("Note", customer.Note)));
         }
 
         /// <summary>
         /// Edit a customer in database.
         /// </summary>
-        /// <param name="customerElement">The customer ЕLЕМЕNT.</param>
+        /// <param name="customer">The customer.</param>
         /// <param name="element">The XML element.</param>
-        private void EditCustomer(CustomerModel customerElement, XElement element)
+        private void EditCustomer(CustomerModel customer, XElement element)
         {
-            element.Element("IsDelete").Value = customerElement.IsDelete.ToString();
-            element.Element("City").Value = ValidateFieldValue(customerElement.City);
-            element.Element("Address").Value = ValidateFieldValue(customerElement.Address);
-            element.Element("Phone").Value = ValidateFieldValue(customerElement.Phone);
-            element.Element("SecondPhone").Value = ValidateFieldValue(customerElement.SecondPhone);
-            element.Element("ThirdPhone").Value = ValidateFieldValue(customerElement.ThirdPhone);
-            element.Element("Email").Value = ValidateFieldValue(customerElement.Email);
-            element.Element("Name").Value = ValidateFieldValue(customerElement.Name);
-            element.Element("Note").Value = ValidateFieldValue(customerElement.Note);
+            element.Element("IsDelete").Value = customer.IsDelete.ToString();
+            element.Element("City").Value = ValidateFieldValue(customer.City);
+            element.Element("Address").Value = ValidateFieldValue(customer.Address);
+            element.Element("Phone").Value = ValidateFieldValue(customer.Phone);
+            element.Element("SecondPhone").Value = ValidateFieldValue(customer.SecondPhone);
+            element.Element("ThirdPhone").Value = ValidateFieldValue(customer.ThirdPhone);
+            element.Element("Email").Value = ValidateFieldValue(customer.Email);
+            element.Element("Name").Value = ValidateFieldValue(customer.Name);
+            element.Element("Note").Value = ValidateFieldValue(customer.Note);
         }
 
         private string ValidateFieldValue(string value)

@@ -8,7 +8,7 @@ namespace RenbeTor.Helpers
         /// <summary>
         /// WiFiCallState IDLE
         /// </summary>
-        IDLЕ,
+        IDLE,
 
         /// <summary>
         /// WiFiCallState Ringing

@@ -264,7 +264,7 @@ namespace RenbeTor.Services
                     {
                         switch (wifiData.State)
                         {
-                            case WiFiCallState.IDLЕ:
+                            case WiFiCallState.IDLE:
                                 break;
 
                             case WiFiCallState.Ringing:
