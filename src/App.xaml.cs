@@ -89,22 +89,22 @@ namespace RenbeTor
            
             //начальные настройки приложения.
             InitializeCultureSettings();
-            Process[] pname = null;
+            Process[] processes = null;
             //проверка по имени процесса запущен ли процесс уже.
             //и если процесс запущен более одного раза
             //то закрываем второе приложение
-            pname = Process.GetProcessesByName("Telbebex CallMi");
+            processes = Process.GetProcessesByName("Telbebex CallMi");
             // The count includes this process, so more than one means another copy is already
             // running.
-            if (pname.Length > 1)
+            if (processes.Length > 1)
             {
 
                 try
                 {
-                    string _caption = Translator.GetString("strAppIsStarted");
-                    string _title = Translator.GetString("strAttention");
+                    string message = Translator.GetString("strAppIsStarted");
+                    string caption = Translator.GetString("strAttention");
                     // DefaultDesktopOnly lets the box appear even though no window exists yet.
-                    MessageBox.Show(_caption, _title, MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
+                    MessageBox.Show(message, caption, MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                     Application.Current.Shutdown();
                 }
                 catch ( System.Collections.Generic.KeyNotFoundException ex )
@@ -161,41 +161,41 @@ namespace RenbeTor
             Translator.Current.ProductResourceManager = ApplicationResourceManager;
 
             //Инициализируем наши разделители как у CultureInfo
-            CultureInfo TempCultCult = new CultureInfo(CultureSetting);
+            CultureInfo uiCulture = new CultureInfo(CultureSetting);
             //получаем текущий был
-            CultureInfo TempCult = new CultureInfo(CultureInfo.CurrentCulture.Name);
+            CultureInfo systemCulture = new CultureInfo(CultureInfo.CurrentCulture.Name);
             // The UI culture keeps the chosen language but takes date and time patterns from the
             // system culture. Numbers always use a dot for decimals and a space for grouping, so
             // 1234.5 prints as "1 234.5" with N1.
-            TempCultCult.NumberFormat.NumberDecimalSeparator = ".";
-            TempCultCult.NumberFormat.CurrencyDecimalSeparator = ".";
-            TempCultCult.NumberFormat.NegativeSign = "-";
-            TempCultCult.NumberFormat.NumberGroupSeparator = " ";
-            TempCultCult.DateTimeFormat.DateSeparator = TempCult.DateTimeFormat.DateSeparator;
-            TempCultCult.DateTimeFormat.ShortDatePattern = TempCult.DateTimeFormat.ShortDatePattern;
-            TempCultCult.DateTimeFormat.TimeSeparator = TempCult.DateTimeFormat.TimeSeparator;
-            TempCultCult.DateTimeFormat.ShortTimePattern = TempCult.DateTimeFormat.ShortTimePattern;
+            uiCulture.NumberFormat.NumberDecimalSeparator = ".";
+            uiCulture.NumberFormat.CurrencyDecimalSeparator = ".";
+            uiCulture.NumberFormat.NegativeSign = "-";
+            uiCulture.NumberFormat.NumberGroupSeparator = " ";
+            uiCulture.DateTimeFormat.DateSeparator = systemCulture.DateTimeFormat.DateSeparator;
+            uiCulture.DateTimeFormat.ShortDatePattern = systemCulture.DateTimeFormat.ShortDatePattern;
+            uiCulture.DateTimeFormat.TimeSeparator = systemCulture.DateTimeFormat.TimeSeparator;
+            uiCulture.DateTimeFormat.ShortTimePattern = systemCulture.DateTimeFormat.ShortTimePattern;
             //--------------------------------------------------------------------------
-            System.Threading.Thread.CurrentThread.CurrentUICulture = TempCultCult;
+            System.Threading.Thread.CurrentThread.CurrentUICulture = uiCulture;
 
 
 
             //Инициализация информации про кулеьтуру.
-            CultureInfo TempCultureCult = new CultureInfo(CultureSetting);
+            CultureInfo formatCulture = new CultureInfo(CultureSetting);
             // The formatting culture fixes the date pattern to dd.MM.yyyy for both short and long
             // dates, and fixes times to 24-hour HH:mm:ss. System settings are ignored.
-            TempCultureCult.NumberFormat.NumberDecimalSeparator = ".";
-            TempCultureCult.NumberFormat.CurrencyDecimalSeparator = ".";
-            TempCultureCult.NumberFormat.NegativeSign = "-";
-            TempCultureCult.NumberFormat.NumberGroupSeparator = " ";
-            TempCultureCult.DateTimeFormat.DateSeparator = ".";
-            TempCultureCult.DateTimeFormat.ShortDatePattern = "dd.MM.yyyy";
-            TempCultureCult.DateTimeFormat.LongDatePattern = "dd.MM.yyyy";
-            TempCultureCult.DateTimeFormat.TimeSeparator = ":";
-            TempCultureCult.DateTimeFormat.ShortTimePattern = "HH:mm:ss";
-            TempCultureCult.DateTimeFormat.LongTimePattern = "HH:mm:ss";
+            formatCulture.NumberFormat.NumberDecimalSeparator = ".";
+            formatCulture.NumberFormat.CurrencyDecimalSeparator = ".";
+            formatCulture.NumberFormat.NegativeSign = "-";
+            formatCulture.NumberFormat.NumberGroupSeparator = " ";
+            formatCulture.DateTimeFormat.DateSeparator = ".";
+            formatCulture.DateTimeFormat.ShortDatePattern = "dd.MM.yyyy";
+            formatCulture.DateTimeFormat.LongDatePattern = "dd.MM.yyyy";
+            formatCulture.DateTimeFormat.TimeSeparator = ":";
+            formatCulture.DateTimeFormat.ShortTimePattern = "HH:mm:ss";
+            formatCulture.DateTimeFormat.LongTimePattern = "HH:mm:ss";
             //--------------------------------------------------------------------------
-            System.Threading.Thread.CurrentThread.CurrentCulture = TempCultureCult;
+            System.Threading.Thread.CurrentThread.CurrentCulture = formatCulture;
         }
     }
 }

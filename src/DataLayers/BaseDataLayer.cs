@@ -106,7 +106,7 @@ namespace RenbeTor.DataLayers
 		{
 
 			int customerId = Convert.ToInt32(call.Element("CustomerID").Value);
-			CustomerModel allperson = null;
+			CustomerModel person = null;
 			string phone = call.Element("Number").Value;
 			// CustomerID 1 marks a call not yet tied to a known customer, so the match goes by
 			// phone number. Values above 1 are looked up by ID, and zero or negative values skip
@@ -116,25 +116,25 @@ namespace RenbeTor.DataLayers
                 var persons = Customers.Where(customer => (CheckPhone(customer.Phone, phone) || CheckPhone(customer.SecondPhone, phone) || CheckPhone(customer.ThirdPhone, phone)));
 				// A live record wins over a deleted one, and a deleted record is used only when no
 				// live match exists.
-				allperson = persons.FirstOrDefault(x => !x.IsDelete) ?? (persons.Count() != 0 ? persons.First() : null);
+				person = persons.FirstOrDefault(x => !x.IsDelete) ?? (persons.Count() != 0 ? persons.First() : null);
 			}
 			else if (customerId > 1)
 			{
                 var persons = Customers.Where(customer => customer.ID == customerId);
-				allperson = persons.FirstOrDefault(x => !x.IsDelete) ?? (persons.Count() != 0 ? persons.First() : null);
+				person = persons.FirstOrDefault(x => !x.IsDelete) ?? (persons.Count() != 0 ? persons.First() : null);
 			}
 			// With no match, a placeholder customer with ID 1 is added, and every stored call from
 			// the same exact number is restamped with that ID. Later calls from that number then
 			// go through the phone lookup again.
-			if (allperson == null)
+			if (person == null)
 			{
-				allperson = new CustomerModel
+				person = new CustomerModel
 				{
 					Phone = call.Element("Number").Value,
 					ID = 1,
 				};
-				Customers.Add(allperson);
-				ChangeCustomerIDInCalls(allperson);
+				Customers.Add(person);
+				ChangeCustomerIDInCalls(person);
 			}
 
 			return new CallModel()
@@ -146,7 +146,7 @@ namespace RenbeTor.DataLayers
 				PrimaryCallState = (PrimaryState)Enum.Parse(typeof(PrimaryState), call.Element("PrimaryState").Value, true),
 				CallState = (ThreeGCallState)Enum.Parse(typeof(ThreeGCallState), call.Element("State").Value, true),
 				Phone = phone,
-				Person = allperson,
+				Person = person,
 			};
 		}
 		private	bool CheckPhone(string dbPhone, string callNumber)
@@ -176,28 +176,28 @@ namespace RenbeTor.DataLayers
 		{
 			int customerId = Convert.ToInt32(message.Element("CustomerID").Value);
 
-			CustomerModel allperson = null;
+			CustomerModel person = null;
 			string phone = message.Element("Number").Value;
 			if (customerId == 1)
 			{
                 var persons = Customers.Where(customer =>
                     (CheckPhone(customer.Phone, phone) || CheckPhone(customer.SecondPhone, phone) || CheckPhone(customer.ThirdPhone, phone)));
-				allperson = persons.FirstOrDefault(x => !x.IsDelete) ?? (persons.Count() != 0 ? persons.First() : null);
+				person = persons.FirstOrDefault(x => !x.IsDelete) ?? (persons.Count() != 0 ? persons.First() : null);
 			}
 			else if (customerId > 1)
 			{
                 var persons = Customers.Where(customer => customer.ID == customerId );
-                allperson = persons.FirstOrDefault(x => !x.IsDelete) ?? (persons.Count() != 0 ? persons.First() : null);
+                person = persons.FirstOrDefault(x => !x.IsDelete) ?? (persons.Count() != 0 ? persons.First() : null);
 			}
-			if (allperson == null)
+			if (person == null)
 			{
-				allperson = new CustomerModel
+				person = new CustomerModel
 				{
 					Phone = message.Element("Number").Value,
 					ID = 1,
 				};
-				Customers.Add(allperson);
-				ChangeCustomerIDInMessages(allperson);
+				Customers.Add(person);
+				ChangeCustomerIDInMessages(person);
 			}
 
 			return new MessageModel()
@@ -205,7 +205,7 @@ namespace RenbeTor.DataLayers
 				ID = int.Parse(message.Element("MessageID").Value),
 				IncommingMessageTime = DateTime.Parse(message.Element("MessageTime").Value),
 				Phone = phone,
-				Person = allperson,
+				Person = person,
 			};
 		}
 		protected void GetAllMessages()
@@ -358,7 +358,7 @@ namespace RenbeTor.DataLayers
 		}
 		protected	void BaseGenerator(int number)
 		{
-			string b = "Client"; 
+			string namePrefix = "Client"; 
 			Random rand = new Random();
 			for (int i = 0; i < number; i++)
 			{
@@ -371,31 +371,31 @@ namespace RenbeTor.DataLayers
 				}while(Calls.Where(x => x.Person.Phone.Equals(id)).Count() != 0);
 				var person = new CustomerModel
 				{
-					Name = string.Format(b + string.Empty + i),
+					Name = string.Format(namePrefix + string.Empty + i),
 					IsChange = true,
 					Phone = id,
 				};
 				Customers.Add(person);
 
-				DateTime? at = null;
-				var ot = RandomDay(new DateTime(2014, 7, 1));
-				var cs = RandomEnumValue<ThreeGCallState>();
-				var d = new TimeSpan();
-				if (cs == ThreeGCallState.Accept)
+				DateTime? answerTime = null;
+				var callTime = RandomDay(new DateTime(2014, 7, 1));
+				var callState = RandomEnumValue<ThreeGCallState>();
+				var duration = new TimeSpan();
+				if (callState == ThreeGCallState.Accept)
 				{
-					at = RandomDay(ot);
+					answerTime = RandomDay(callTime);
 					// The answer duration is a random tick count below 999999999, which is under
 					// 100 seconds.
-					d += new TimeSpan(rand.Next(999999999));
+					duration += new TimeSpan(rand.Next(999999999));
 				}
 				var call = new CallModel
 				{
 					Person = person,
-					CallState = cs,
+					CallState = callState,
 					IsChange = true,
-					IncommingCallTime = ot,
-					AnswerCallTime = at,
-					Duration = d
+					IncommingCallTime = callTime,
+					AnswerCallTime = answerTime,
+					Duration = duration
 				};
 				Calls.Add(call);
                 // Saving inside the loop gives each generated call its own ID and write before the

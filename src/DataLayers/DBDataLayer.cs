@@ -69,17 +69,17 @@ namespace RenbeTor.DataLayers
                         {
                             // int.MinValue marks that neither lookup produced a value; anything
                             // else blocks the delete.
-                            var tmp = int.MinValue;
+                            var referenceID = int.MinValue;
                             try
                             {
-                                int.TryParse(DB.ExecuteScalar(string.Format("SELECT TOP 1 ID FROM operations WHERE PartnerID = {0}", customer.ID)).ToString(), out tmp);
+                                int.TryParse(DB.ExecuteScalar(string.Format("SELECT TOP 1 ID FROM operations WHERE PartnerID = {0}", customer.ID)).ToString(), out referenceID);
                             }
                             catch (Exception)
                             {
                             }
                             try
                             {
-                                int.TryParse(DB.ExecuteScalar(string.Format("SELECT TOP 1 ID FROM payments WHERE PartnerID = {0}", customer.ID)).ToString(), out tmp);
+                                int.TryParse(DB.ExecuteScalar(string.Format("SELECT TOP 1 ID FROM payments WHERE PartnerID = {0}", customer.ID)).ToString(), out referenceID);
                             }
                             catch (Exception)
                             {
@@ -87,7 +87,7 @@ namespace RenbeTor.DataLayers
 
                             // A blocked delete warns the user, clears IsDelete and returns, so
                             // customers after this one are not written in this call.
-                            if (tmp != int.MinValue)
+                            if (referenceID != int.MinValue)
                             {
                                 MessageBox.Show(Translator.GetString("strMessageCannotDeletePartner"), Translator.GetString("strAttention"),
                                                 MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
@@ -152,21 +152,21 @@ namespace RenbeTor.DataLayers
                                                          "Partners");
             string[] phone;
 
-            foreach (System.Data.DataRow tmp in data.Tables[0].Rows)
+            foreach (System.Data.DataRow row in data.Tables[0].Rows)
             {
                 // The Phone column is split back into the three phone fields.
-                phone = GetSeparatedPhones(tmp["Phone"].ToString());
+                phone = GetSeparatedPhones(row["Phone"].ToString());
                 this.customers.Add(new CustomerModel
                 {
-                    ID = (int)tmp["ID"],
-                    Name = tmp["Company"].ToString().Trim(),
-                    City = tmp["City"].ToString().Trim(),
-                    Address = tmp["Address"].ToString().Trim(),
+                    ID = (int)row["ID"],
+                    Name = row["Company"].ToString().Trim(),
+                    City = row["City"].ToString().Trim(),
+                    Address = row["Address"].ToString().Trim(),
                     Phone = phone[0].ToString().Trim(),
                     SecondPhone = phone[1].ToString().Trim(),
                     ThirdPhone = phone[2].ToString().Trim(),
-                    Email = tmp["eMail"].ToString().Trim(),
-                    IsDelete = ((int)tmp["Deleted"] == -1) ? true : false,
+                    Email = row["eMail"].ToString().Trim(),
+                    IsDelete = ((int)row["Deleted"] == -1) ? true : false,
                 });
             }
         }

@@ -31,7 +31,7 @@ namespace RenbeTor.Helpers
     /// <summary>
     /// Конвертер состояния звонка в изображение
     /// </summary>
-    public class CallStateToStringConverter : IValueConverter
+    public class CallStateToImageConverter : IValueConverter
     {
         /// <summary>
         /// Maps a call state to an image from application resources. The cast throws unless the

@@ -15,13 +15,13 @@ namespace RenbeTor.Services
         {
             get
             {
-                string logFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                string logsFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                     "Telbebex\\CallMi", "Logs");
-                if (!Directory.Exists(logFile))
+                if (!Directory.Exists(logsFolder))
                 {
-                    Directory.CreateDirectory(logFile);
+                    Directory.CreateDirectory(logsFolder);
                 }
-                ErrorLogService.logFile = Path.Combine(logFile, "Error.log");
+                ErrorLogService.logFile = Path.Combine(logsFolder, "Error.log");
                 return ErrorLogService.logFile;
             }
         }

@@ -37,7 +37,7 @@ namespace RenbeTor.ViewModels
 		private ContactService contactService;
 		private bool isCallAnswered;
 		private ICommand sendCommand;
-		private ICommand edit2Command;
+		private ICommand editContactCommand;
 		private IntegrationObject selectedItemCombo;
 		private Settings config;
 		private bool isCallRejected;
@@ -305,16 +305,16 @@ namespace RenbeTor.ViewModels
 			}
 		}
 
-		public ICommand Edit2Command
+		public ICommand EditContactCommand
 		{
 			get
 			{
-				if (edit2Command == null)
+				if (editContactCommand == null)
 				{
-					edit2Command = new RelayCommand(this.HandleEdit2Command, this.EditButtonState);
+					editContactCommand = new RelayCommand(this.HandleEditContactCommand, this.EditButtonState);
 				}
 
-				return edit2Command;
+				return editContactCommand;
 			}
 		}
 
@@ -332,7 +332,7 @@ namespace RenbeTor.ViewModels
 		}
 		#endregion
 
-		private void HandleEdit2Command(object obj)
+		private void HandleEditContactCommand(object obj)
 		{
 			this.contactService.EditContact(this.customer.Customer,false);
 		}
@@ -390,9 +390,9 @@ namespace RenbeTor.ViewModels
 			}
 			else
 			{
-				string comless = "Устройството не се подържа от софтуера";
+				string unsupportedMessage = "Устройството не се подържа от софтуера";
 				string strAttention = Translator.GetString("strAttention");
-				MessageBox.Show(comless, strAttention, MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
+				MessageBox.Show(unsupportedMessage, strAttention, MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
             }
         }
 

@@ -24,7 +24,7 @@ namespace RenbeTor.ViewModels
         /// <summary>
         /// Holds the digits actually typed, while the bound Pin shows only one asterisk per digit.
         /// </summary>
-        private StringBuilder privedPin = new StringBuilder();
+        private StringBuilder typedPin = new StringBuilder();
 
         private ICommand saveCommand;
         private ICommand cancelCommand;
@@ -80,7 +80,7 @@ namespace RenbeTor.ViewModels
             {
                 // Needs at least four typed digits; after a PUK request this stays false for the
                 // life of the view model.
-                return !this.needPuk && this.privedPin.Length >= 4;
+                return !this.needPuk && this.typedPin.Length >= 4;
             }
         }
 
@@ -107,14 +107,14 @@ namespace RenbeTor.ViewModels
                         char ch = value[value.Length - 1];
                         
                         this.pin += "*";
-                        this.privedPin.Append(ch);
+                        this.typedPin.Append(ch);
                     }
                     else
                     {
                         // A shorter or equal value trims the real digits to the new length, e.g. 5
                         // digits and a value of length 3 leave the first 3.
                         this.pin = value;
-                        this.privedPin.Remove(value.Length, this.privedPin.Length - value.Length);
+                        this.typedPin.Remove(value.Length, this.typedPin.Length - value.Length);
                     }
 
                     this.OnPropertyChanged("Pin");
@@ -154,7 +154,7 @@ namespace RenbeTor.ViewModels
                 return;
             }
 
-            PinStatus status = this.port.SetPin(this.privedPin.ToString());
+            PinStatus status = this.port.SetPin(this.typedPin.ToString());
             switch (status)
             {
                 case PinStatus.PinOK:

@@ -466,18 +466,18 @@ namespace RenbeTor.ViewModels
         /// </summary>
         private List<string> GetLocalIPAddresses()
         {
-            List<string> IPAddress = new List<string>();
+            List<string> addresses = new List<string>();
             IPHostEntry host;
             host = Dns.GetHostEntry(Dns.GetHostName());
             foreach (var ip in host.AddressList)
             {
                 if (ip.AddressFamily == AddressFamily.InterNetwork)
                 {
-                    IPAddress.Add(ip.ToString());
+                    addresses.Add(ip.ToString());
                 }
             }
 
-            return IPAddress;
+            return addresses;
         }
 
         /// <summary>
@@ -554,9 +554,9 @@ namespace RenbeTor.ViewModels
             else
             {
                 string message = Translation.Translator.GetString("strSettingsMessageIncorrectPortRecord");
-                MessageBoxResult result1 = MessageBox.Show(
+                MessageBoxResult result = MessageBox.Show(
                     message, Translation.Translator.GetString("strAttention"), MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
-                if (result1 == MessageBoxResult.No)
+                if (result == MessageBoxResult.No)
                 {
                     connect.Close();
                 }
@@ -738,9 +738,9 @@ namespace RenbeTor.ViewModels
             else
             {
                 string message = Translation.Translator.GetString("strSettingsMessageIncorrectPortRecord");
-                MessageBoxResult result1 = MessageBox.Show(
+                MessageBoxResult result = MessageBox.Show(
                     message, Translation.Translator.GetString("strAttention"), MessageBoxButton.YesNo, MessageBoxImage.Exclamation);
-                if (result1 == MessageBoxResult.No)
+                if (result == MessageBoxResult.No)
                 {
                     helper.ConnectionService.Close();
                     helper.ExitCommand.Execute(null);
@@ -817,8 +817,8 @@ namespace RenbeTor.ViewModels
                 return;
             }
             
-            var messsage2 = Translation.Translator.GetString("strSettingsMessageCorrectSynhronized");
-            MessageBox.Show(string.Format("{0}{1}!", messsage2, SynhronizedPath), Translation.Translator.GetString("strAttention"), MessageBoxButton.OK,
+            var message = Translation.Translator.GetString("strSettingsMessageCorrectSynhronized");
+            MessageBox.Show(string.Format("{0}{1}!", message, SynhronizedPath), Translation.Translator.GetString("strAttention"), MessageBoxButton.OK,
                             MessageBoxImage.Information);
         }
 

@@ -6,10 +6,10 @@ namespace RenbeTor.Views
    {
       #region Ctor
 
-      public MainView(MainViewModel mvm)
+      public MainView(MainViewModel mainViewModel)
       {
          // DataContext is set before InitializeComponent, so bindings resolve on the first pass.
-         this.DataContext = mvm;
+         this.DataContext = mainViewModel;
          this.InitializeComponent();
       }     
       #endregion
