@@ -182,7 +182,7 @@ namespace RenbeTor.Models
 
                 message = "00" + message;
 
-                command = message + char.ConvertFromUtf32(26) + "\r\n";
+                command = message + ModemConstants.EndSendMessage + "\r\n";
                 port.Write(command);
                 Thread.Sleep(500);
             }

@@ -56,7 +56,7 @@ namespace RenbeTor.Services
 
             try
             {
-                commandPort = new Serial3GPort(ports.Command.COM, 9600);
+                commandPort = new Serial3GPort(ports.Command.COM, ModemConstants.PortBaudRate);
 
 
 
@@ -369,7 +369,7 @@ namespace RenbeTor.Services
                     // Switches the modem to send call audio on the voice port. The playback device
                     // and buffer must exist before VoiceDataReceived is attached, because the
                     // handler writes into them at once.
-                    commandPort.Write("AT^DDSETEX=" + 2 + '\r');
+                    commandPort.Write(ModemConstants.SetVoiceModeCommand + '\r');
 
                     savingWaveProvider = new SavingWaveProvider(currentPhoneNumber, hasRecord);
                     waveOut = new WaveOut() { DesiredLatency = 100 };
@@ -482,7 +482,7 @@ namespace RenbeTor.Services
 
                             // Same audio setup as for outgoing calls, but done on CONN because
                             // incoming audio only starts once the call is answered.
-                            commandPort.Write("AT^DDSETEX=" + 2 + '\r');
+                            commandPort.Write(ModemConstants.SetVoiceModeCommand + '\r');
 
                             savingWaveProvider = new SavingWaveProvider(currentPhoneNumber, hasRecord);
                             waveOut = new WaveOut() { DesiredLatency = 100 };

@@ -29,7 +29,7 @@ namespace RenbeTor.Helpers.Common
       /// DTR and RTS are raised because the modem holds off replies until both control lines are
       /// set.
       /// </summary>
-      public Serial3GPort(string portName, int baudRate = 9600) : base(portName)
+      public Serial3GPort(string portName, int baudRate = ModemConstants.PortBaudRate) : base(portName)
       {
          this.PortName = portName;
          this.BaudRate = baudRate;
@@ -231,7 +231,7 @@ namespace RenbeTor.Helpers.Common
       {
          // The command ends with a carriage return (13); the 200 ms pause gives the modem time to
          // answer before the first read.
-         this.Write(command + (char)13);
+         this.Write(command + ModemConstants.Enter);
          Thread.Sleep(200);
 
          string response = string.Empty;
@@ -266,7 +266,7 @@ namespace RenbeTor.Helpers.Common
          // Queries AT^CPIN?. A reply of READY means unlocked and "SIM PIN" means a PIN is needed.
          string command = string.Format("{0}?", "AT^CPIN");
 
-         this.Write(command + (char)13);
+         this.Write(command + ModemConstants.Enter);
          Thread.Sleep(200);
 
          string response = string.Empty;
@@ -303,7 +303,7 @@ namespace RenbeTor.Helpers.Common
       {
          string command = string.Format("{0}?", "AT^CARDLOCK");
 
-         this.Write(command + (char)13);
+         this.Write(command + ModemConstants.Enter);
          Thread.Sleep(200);
 
          string response = string.Empty;
@@ -346,7 +346,7 @@ namespace RenbeTor.Helpers.Common
          // Sends the PIN in quotes, for example AT^CPIN="1234".
          string command = string.Format("{0}=\"{1}\"", "AT^CPIN", Pin);
 
-         this.Write(command + (char)13);
+         this.Write(command + ModemConstants.Enter);
          Thread.Sleep(200);
 
          string response = string.Empty;
@@ -393,7 +393,7 @@ namespace RenbeTor.Helpers.Common
       {
          string command = "AT+CIMI";
 
-         this.Write(command + (char)13);
+         this.Write(command + ModemConstants.Enter);
          Thread.Sleep(200);
 
          string response = string.Empty;
@@ -500,7 +500,7 @@ namespace RenbeTor.Helpers.Common
       /// <returns></returns>
       private string GetCommand(string command, bool bareReply = false)
       {
-         this.Write(command + (char)13);
+         this.Write(command + ModemConstants.Enter);
          Thread.Sleep(200);
 
          string response = string.Empty;
