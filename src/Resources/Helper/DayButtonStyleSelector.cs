@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
-using Telerik.Windows.Controls.Calendar;
 
 namespace RenbeTor.Resources.Helper
 {
@@ -19,7 +18,6 @@ namespace RenbeTor.Resources.Helper
 
         public override Style SelectStyle(object item, DependencyObject container)
         {
-            CalendarButtonContent calendar = item as CalendarButtonContent;
             return base.SelectStyle(item, container);
         }
     }
