@@ -77,7 +77,7 @@ namespace RenbeTor
             // Unhandled UI exceptions are logged and marked handled, so the application keeps
             // running instead of closing.
             this.Dispatcher.UnhandledException += OnDispatcherUnhandledException;
-            Telbebex.Framework.Core.Translation.Translator.Current.ProductName = RenbeTor.Helpers.Common.ProductIdentifiers.ProductName;
+            Translator.Current.ProductName = ProductIdentifiers.ProductName;
 
             // The resource manager must exist before InitializeCultureSettings, which hands it to
             // the translator.

@@ -123,7 +123,7 @@ namespace RenbeTor.DataLayers
             if (p2 != string.Empty) phones.Add(p2);
             if (p3 != string.Empty) phones.Add(p3);
 
-            return string.Join(";", phones).ToString();
+            return string.Join(";", phones);
         }
 
         /// <summary>
@@ -162,11 +162,11 @@ namespace RenbeTor.DataLayers
                     Name = row["Company"].ToString().Trim(),
                     City = row["City"].ToString().Trim(),
                     Address = row["Address"].ToString().Trim(),
-                    Phone = phone[0].ToString().Trim(),
-                    SecondPhone = phone[1].ToString().Trim(),
-                    ThirdPhone = phone[2].ToString().Trim(),
+                    Phone = phone[0].Trim(),
+                    SecondPhone = phone[1].Trim(),
+                    ThirdPhone = phone[2].Trim(),
                     Email = row["eMail"].ToString().Trim(),
-                    IsDelete = ((int)row["Deleted"] == -1) ? true : false,
+                    IsDelete = (int)row["Deleted"] == -1,
                 });
             }
         }

@@ -142,7 +142,7 @@ namespace RenbeTor.DataLayers
         /// <returns>An array of objects that are part of each solution</reeturns>
         private object[] LineConverter(string line, char separator)
         {
-            return line.Split(separator); ;
+            return line.Split(separator);
         }
 
         /// <summary>

@@ -38,13 +38,13 @@ namespace RenbeTor.Services
         {
             // Returns null when the base could not be set up, otherwise whether the connection
             // opened.
-            bool? temp = null;
+            bool? isOpen = null;
             if (SetBase(tempConf))
             {
                 connection.Open();
-                temp = connection.IsOpen;
+                isOpen = connection.IsOpen;
             }
-            return temp;
+            return isOpen;
         }
     
 

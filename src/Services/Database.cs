@@ -732,7 +732,7 @@ namespace RenbeTor.Services
                 // This is a plain text substitution on the live connection string, and it only
                 // applies while the connection is closed. Any error, including an invalid
                 // resulting string, is swallowed silently.
-                connection.ConnectionString = connection.ConnectionString.Replace(oldString, newString); ;
+                connection.ConnectionString = connection.ConnectionString.Replace(oldString, newString);
             }
             catch
             {
@@ -1071,7 +1071,6 @@ namespace RenbeTor.Services
             cmd = GetCommand();
             DataSet resultDataSet = new DataSet();
             IDataAdapter dataAdapter = null;
-            dataAdapter = null;
             PrepareCommand(cmd, CommandType.Text, commandText, commandParameters);
             try
             {
@@ -1159,7 +1158,6 @@ namespace RenbeTor.Services
 
             DataSet resultDataSet = new DataSet();
             IDataAdapter dataAdapter = null;
-            dataAdapter = null;
             try
             {
                 dataAdapter = GetDataAdapter(cmd);

@@ -53,7 +53,7 @@ namespace RenbeTor.Services
         {
             Process[] processlist = null;
             string currentAppName = string.Empty;
-            if (config.SynchronizedProgram == global::RenbeTor.Helpers.ProgramsForSinchronization.WarehousePro)
+            if (config.SynchronizedProgram == ProgramsForSinchronization.WarehousePro)
             {
                 // The process is looked up by this name, but the other name is the one shown in
                 // the warning.
@@ -61,7 +61,7 @@ namespace RenbeTor.Services
                 processlist = Process.GetProcessesByName(currentAppName);
                 currentAppName = "Telbebex WarehousePro";
             }
-            else if (config.SynchronizedProgram == global::RenbeTor.Helpers.ProgramsForSinchronization.WarehouseLight)
+            else if (config.SynchronizedProgram == ProgramsForSinchronization.WarehouseLight)
             {
                 currentAppName = "Telbebex Warehouse Pro Light";
                 processlist = Process.GetProcessesByName(currentAppName);
@@ -83,7 +83,7 @@ namespace RenbeTor.Services
             if (processlist.Length > 0)
             {
                 IntPtr handle;
-                if (config.SynchronizedProgram == global::RenbeTor.Helpers.ProgramsForSinchronization.WarehousePro)
+                if (config.SynchronizedProgram == ProgramsForSinchronization.WarehousePro)
                 {
                     handle = processlist[0].MainWindowHandle;
                 }
@@ -97,7 +97,7 @@ namespace RenbeTor.Services
                 // Remembers the chosen action in the settings. SelectedItem and Customer must be
                 // set before this point.
                 this.config.ActionIndex = this.SelectedItem.Parameter;
-                int result = PostMessage(handle, 0xA0F4, this.Customer.ID, this.SelectedItem.Parameter);
+                PostMessage(handle, 0xA0F4, this.Customer.ID, this.SelectedItem.Parameter);
                 ShowWindow(handle, SW_MAXIMIZE);
                 return true;
             }
@@ -119,7 +119,7 @@ namespace RenbeTor.Services
         /// </summary>
         private void FillActionsCombo()
         {
-            if (this.config.SynchronizedProgram == global::RenbeTor.Helpers.ProgramsForSinchronization.WarehousePro)
+            if (this.config.SynchronizedProgram == ProgramsForSinchronization.WarehousePro)
             {
                 this.Combo.Add(new IntegrationObject(Translator.GetString("strSale"), 2));
                 this.Combo.Add(new IntegrationObject(Translator.GetString("strWriteOff"), 11));

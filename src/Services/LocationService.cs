@@ -1,4 +1,5 @@
 using System.Windows;
+using RenbeTor.Helpers;
 using RenbeTor.Helpers.Common;
 
 namespace RenbeTor.Services
@@ -19,21 +20,21 @@ namespace RenbeTor.Services
             {
                 // With the taskbar on the left, the work area starts after the taskbar, so its
                 // width is added to Left.
-                case global::RenbeTor.Helpers.TaskbarPosition.Left:
+                case TaskbarPosition.Left:
                     target.Top = (workingArea.Height) - target.Height;
                     target.Left = (taskbar.Size.Width) + size;
                     break;
-                case global::RenbeTor.Helpers.TaskbarPosition.Top:
+                case TaskbarPosition.Top:
                     // With the taskbar on top, the window sits just below it rather than at the
                     // bottom.
                     target.Top = taskbar.Size.Height;
                     target.Left = (workingArea.Width) - target.Width - size;
                     break;
-                case global::RenbeTor.Helpers.TaskbarPosition.Right:
+                case TaskbarPosition.Right:
                     target.Top = (workingArea.Height) - target.Height;
                     target.Left = (workingArea.Width) - target.Width - size;
                     break;
-                case global::RenbeTor.Helpers.TaskbarPosition.Bottom:
+                case TaskbarPosition.Bottom:
                     target.Top = workingArea.Height - target.Height;
                     target.Left = workingArea.Width - target.Width - size;
                     break;

@@ -493,7 +493,7 @@ namespace RenbeTor.Services
                 {
                     var value = this.GetIntValue("HasRecord");
 
-                    this.hasRecord = value == 1 ? true : false;
+                    this.hasRecord = value == 1;
                 }
 
                 return this.hasRecord.Value;

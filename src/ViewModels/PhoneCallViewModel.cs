@@ -172,7 +172,7 @@ namespace RenbeTor.ViewModels
             {
                 if (callCommand == null)
                 {
-                    callCommand = new RelayCommand(HandleCommand); ;
+                    callCommand = new RelayCommand(HandleCommand);
                 }
                 return callCommand;
             }
