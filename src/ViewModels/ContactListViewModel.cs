@@ -603,8 +603,8 @@ namespace RenbeTor.ViewModels
             string message = Translator.GetString("strDeleteCustomer");
             // A WinForms message box owned by a new NativeWindow asks for confirmation; only Yes
             // deletes.
-            System.Windows.Forms.DialogResult d = System.Windows.Forms.MessageBox.Show(window, message, Translator.GetString("strDeleteCaption"), System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question);
-            if (d == System.Windows.Forms.DialogResult.Yes)
+            System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(window, message, Translator.GetString("strDeleteCaption"), System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question);
+            if (result == System.Windows.Forms.DialogResult.Yes)
             {
                 this.contactService.DeleteContact(this.SelectedItem);
                 this.customers = null;

@@ -196,13 +196,13 @@ namespace RenbeTor.ViewModels
 
             // Filled numbers move up before saving, so Phone is never empty while a later slot
             // holds a number.
-            ReversePhoneNumbers();
+            MovePhoneNumbersUp();
             personViewModel.ApplyChanges();
             CloseAction();
             CloseWindowsAction();
         }
 
-        private void ReversePhoneNumbers()
+        private void MovePhoneNumbersUp()
         {
             // E.g. "", "B", "C" becomes "B", "C", "": the inner check runs after SecondPhone was
             // cleared, so the third moves up too.

@@ -356,14 +356,14 @@ namespace RenbeTor.ViewModels
         /// </summary>
         public void CheckSettings()
         {
-            CheckConnectionService connectionFactory =
+            CheckConnectionService checkConnection =
                 new CheckConnectionService(config);
 
             // The result has three states: true is a working connection, false opens settings
             // normally, and null marks a bad database record and forces settings that cannot be
             // cancelled.
             bool? dbConnectionSucceed =
-                connectionFactory.IsCorrectSettings(
+                checkConnection.IsCorrectSettings(
                 connectionService, new BaseConfiguration
                 {
                     DatabaseName = config.DatabaseName,
@@ -385,7 +385,7 @@ namespace RenbeTor.ViewModels
             }
             else
             {
-                this.dataLayer = connectionFactory.DataLayer;
+                this.dataLayer = checkConnection.DataLayer;
             }
         }
 

@@ -54,7 +54,7 @@ namespace RenbeTor.ViewModels
             }
          else if (customer.ID > 0)
          {
-            name = Names(customer.Name);
+            name = NameOrEmpty(customer.Name);
             address = customer.Address;
             email = customer.Email;
             city = customer.City;
@@ -70,7 +70,7 @@ namespace RenbeTor.ViewModels
          }
          else
          {
-            this.name = Names(customer.Name);
+            this.name = NameOrEmpty(customer.Name);
 
             this.phone = customer.Phone;
             // A new customer starts as changed so that ApplyChanges will save it.
@@ -249,7 +249,7 @@ namespace RenbeTor.ViewModels
       public void Refresh()
       {
         // Goes through the setters, so after a refresh IsChange is true.
-        Name = Names(customer.Name);
+        Name = NameOrEmpty(customer.Name);
         Address = customer.Address;
         Email = customer.Email;
         City = customer.City;
@@ -326,12 +326,12 @@ namespace RenbeTor.ViewModels
          return true;
       }
 
-      private string Names(string fName)
+      private string NameOrEmpty(string name)
       {
-         if (fName == null)
-            fName = string.Empty;
+         if (name == null)
+            name = string.Empty;
 
-         return fName;
+         return name;
       }
       #endregion
    }
